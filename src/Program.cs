@@ -81,11 +81,13 @@ internal sealed class Program
 
     internal static bool Confirm(string question)
     {
-        // Input is trimmed and case-insensitive. Any answer other than Y or N asks again.
+        // Input is trimmed and case-insensitive. Any answer other than Y or N asks again; the end
+        // of input counts as N.
         while (true)
         {
             Console.Write($"{question} (Y/N): ");
             var answer = Console.ReadLine()?.Trim();
+            if (answer is null) return false;
             if (string.Equals(answer, "Y", StringComparison.OrdinalIgnoreCase)) return true;
             if (string.Equals(answer, "N", StringComparison.OrdinalIgnoreCase)) return false;
             Console.WriteLine("Please answer Y or N.");
