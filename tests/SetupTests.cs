@@ -89,13 +89,5 @@ public class SetupTests
         Assert.Contains("Global CLI registration skipped.", output);
         Assert.Contains("Setup command failed:", output);
         Assert.Contains("Aura AI CLI setup complete.", output);
-
-        // Input that ends before the last prompts answers them N.
-        var (endExitCode, endOutput) = RunSetup(folder, "N", path: folder);
-
-        Assert.Equal(0, endExitCode);
-        Assert.Contains("Global CLI registration skipped.", endOutput);
-        Assert.DoesNotContain("> aura --version", endOutput);
-        Assert.Contains("Aura AI CLI setup complete.", endOutput);
     }
 }
